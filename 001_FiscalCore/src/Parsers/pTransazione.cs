@@ -34,6 +34,11 @@ namespace FiscalCore.Parsers
             totale = 2,
 
             /// <summary>
+            /// Annullo dello scontrino (TIPO "ANNULLO")
+            /// </summary>
+            Annullo = 3,
+
+            /// <summary>
             /// Operatore ha effettuato una riapertura dello scontrino
             /// </summary>
             riapertura = 5,
