@@ -38,9 +38,8 @@ namespace SelleVio.Portable
 
                 pTransazione p = new pTransazione(rows[i]);
 
-                // A constructor never yields null, so this test is always true and the parse-error
-                // branch below cannot run.
-                if (p != null)
+                // A row that failed to parse has no row type and no transaction date.
+                if (p.TipoTransazione != FiscalCore.Parsers.pTransazione.eTipoTransazione.none || p.Data_Transazione != DateTime.MinValue)
                 {
                     if (p.CheckErrors())
                     {
@@ -182,9 +181,8 @@ namespace SelleVio.Portable
                 }
                 else
                 {
-                    // Line numbers here count deduplicated tickets, not rows of the file, so they
-                    // may not match the file's lines.
-                    string message = string.Format("Line {0} - Wrong checksum...", i + 1);
+                    // The row's own line in the file, not its place among the deduplicated tickets.
+                    string message = string.Format("Line {0} - Wrong checksum...", list.IndexOf(p) + 1);
                     errors.Add(message);
                 }
 

@@ -105,9 +105,9 @@ namespace SelleVio.Portable
             if (path.Length == 3)
                 path = path.Substring(0, 2);
 
-            // Runs before the empty check, so path is never empty there and "not set" cannot be
-            // shown.
-            path += "\\";                        
+            // Added only to a given folder, so an empty argument still reaches the "not set" check.
+            if (path.Length > 0)
+                path += "\\";
 
             if (path.Length == 0)
             {

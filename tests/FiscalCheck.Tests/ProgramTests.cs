@@ -49,6 +49,13 @@ namespace FiscalCheck.Tests
         }
 
         [Fact]
+        public void EmptyOrMissingFolderIsReported()
+        {
+            Assert.Contains("!!! Directory NOT setted !!!", Run(""));
+            Assert.Contains("!!! Directory NOT found !!!", Run(Path.Combine(SAMPLE, "missing")));
+        }
+
+        [Fact]
         public void TamperedTransactionRowIsReported()
         {
             string folder = CopySample();
@@ -60,6 +67,7 @@ namespace FiscalCheck.Tests
             string output = Run(folder);
             Assert.Contains("[ERROR] ---> Line 2 - Wrong checksum...", output);
             Assert.DoesNotContain("Check successfully done", output);
+            Directory.Delete(folder, true);
         }
     }
 }
