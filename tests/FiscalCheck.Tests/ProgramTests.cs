@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using SelleVio.Portable;
 using Xunit;
 
 namespace FiscalCheck.Tests

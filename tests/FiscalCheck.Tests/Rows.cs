@@ -30,10 +30,10 @@ namespace FiscalCheck.Tests
         /// A 34-field transaction row (35 fields when imponibile is given).
         /// </summary>
         public static string Transazione(string tipo, string scontrino, string linea, string importo, string ora = "08:30:00",
-            string iva = "1000", string peso = "0500", string riga = "0", string plu = "100", string imponibile = null)
+            string iva = "1000", string peso = "0500", string plu = "100", string imponibile = null)
         {
             string[] fields = {
-                "01.12.2026", ora, "M0001", "1", "3", "2", ",", "EUR", "NEGOZIO", "OP1", linea, tipo, riga, "0", "0", "0",
+                "01.12.2026", ora, "M0001", "1", "3", "2", ",", "EUR", "NEGOZIO", "OP1", linea, tipo, "0", "0", "0", "0",
                 scontrino, plu, "ARTICOLO", "REP", iva, peso, "0300", importo, "0", "1", "1", "1", "1", "", "01.12.2026", ora };
             string row = string.Join(";", fields);
             if (imponibile != null) row += ";" + imponibile;
