@@ -102,7 +102,7 @@ namespace SelleVio.Portable
 
             // A drive root such as "C:\" is cut to "C:" so the backslash added next does not
             // double.
-            if (path.Length == 3)
+            if (path.Length == 3 && path.EndsWith(":\\"))
                 path = path.Substring(0, 2);
 
             // Added only to a given folder, so an empty argument still reaches the "not set" check.

@@ -12,11 +12,11 @@ namespace FiscalCheck.Tests
     {
         public static readonly string SAMPLE = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "sample");
 
-        public static string Run(string folder)
+        public static string Run(string folder, string workingDirectory = "")
         {
             var info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelleVioPortable.exe") + "\" \"" + folder + "\"")
             {
-                UseShellExecute = false,
+                UseShellExecute = false, WorkingDirectory = workingDirectory,
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true, RedirectStandardError = true,
             };
@@ -52,6 +52,19 @@ namespace FiscalCheck.Tests
         {
             Assert.Contains("!!! Directory NOT setted !!!", Run(""));
             Assert.Contains("!!! Directory NOT found !!!", Run(Path.Combine(SAMPLE, "missing")));
+        }
+
+        [Fact]
+        public void ThreeCharacterRelativeFolderIsScanned()
+        {
+            string parent = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(parent);
+            Directory.Move(CopySample(), Path.Combine(parent, "a"));
+
+            string output = Run("./a", parent);
+            Assert.Contains("Founded 3 files", output);
+            Assert.Contains("[OK] ---> Check successfully done", output);
+            Directory.Delete(parent, true);
         }
 
         [Fact]
