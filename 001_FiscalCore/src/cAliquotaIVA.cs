@@ -31,7 +31,7 @@ namespace FiscalCore
             get
             {
                 decimal v = this.Total - this.Ripartizione;
-                return v - (v * 100 / (100 + this.Value));
+                return v * 100 / (100 + this.Value);
             }
         }
 

@@ -56,7 +56,7 @@ namespace FiscalCore
                 {
                     if (s != null && s.Numero_Scontrino != trans.Numero_Scontrino)
                     {
-                        s.setDataChiusura(trans.Data_Transazione); // Prendo l'ultima data della transazione
+                        s.setDataChiusura(s.Transazioni.Count > 0 ? s.Transazioni.Last().Data_Transazione : s.Data_Chiusura_Scontrino); // Prendo l'ultima data dello scontrino
                         scontrini.Add(s);
                         s = null;
                     }
@@ -92,6 +92,13 @@ namespace FiscalCore
 				}
 			}
 
+            // Aggiungo anche l'ultimo scontrino rimasto senza chiusura
+            if (s != null)
+            {
+                s.setDataChiusura(s.Transazioni.Count > 0 ? s.Transazioni.Last().Data_Transazione : s.Data_Chiusura_Scontrino); // Prendo l'ultima data dello scontrino
+                scontrini.Add(s);
+            }
+
             // Separo gli scontrini con riaperture
             splitScontrini(ref scontrini);
 
@@ -117,7 +124,7 @@ namespace FiscalCore
                         {
                             temporaryScontrini.Add(new cScontrino(trans.Operatore, trans.Numero_Scontrino, trans.Data_Transazione));
                         }
-                        temporaryScontrini[temporaryScontrini.Count - 1].Transazioni.Add(trans);
+                        temporaryScontrini[temporaryScontrini.Count - 1].AddTransazione(trans);
                         temporaryScontrini[temporaryScontrini.Count - 1].setDataChiusura(trans.Data_Transazione);  // Prendo l'ultima data della transazione
                     }
 

@@ -232,7 +232,9 @@ namespace FiscalCore
         /// <returns>cScontrino</returns>
         public cScontrino Clone()
         {
-            return (cScontrino)this.MemberwiseClone();
+            cScontrino copia = (cScontrino)this.MemberwiseClone();
+            copia.Transazioni = new List<pTransazione>(this.Transazioni);
+            return copia;
         }
 
         /// <summary>
@@ -443,7 +445,8 @@ namespace FiscalCore
                 }
                 else
                 {
-                    decimal iva = this.Transazioni[this.Transazioni.IndexOf(trans) - 1].IVA;
+                    int posizione = this.Transazioni.IndexOf(trans);
+                    decimal iva = posizione > 0 ? this.Transazioni[posizione - 1].IVA : trans.IVA;
                     index = this.SearchAliquotaIVA(iva);
                 }
 

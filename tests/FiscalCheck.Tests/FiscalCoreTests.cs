@@ -130,8 +130,34 @@ namespace FiscalCheck.Tests
                 Rows.Transazione("2", "1", "5", "0800", "08:31:10"));
 
             Assert.Equal(new[] { 5m, 3m }, senza.Select(s => s.getTotale()));
+            Assert.Equal(3m, senza[1].Aliquote_IVA[0].Total);
             Assert.Single(riaperto);
             Assert.Equal(8m, riaperto[0].getTotale());
+        }
+
+        [Fact]
+        public void TicketsWithoutTotalKeepTheirRowsAndLastDate()
+        {
+            cScontrino[] scontrini = Scontrini(
+                Rows.Transazione("0", "1", "1", "0500", "08:30:00"),
+                Rows.Transazione("0", "1", "2", "0300", "08:30:30"),
+                Rows.Transazione("0", "2", "1", "0200", "09:00:00"),
+                Rows.Transazione("2", "2", "2", "0200", "09:00:10"),
+                Rows.Transazione("0", "3", "1", "0400", "10:00:00"));
+
+            Assert.Equal(new[] { "1 08:30:30 2", "2 09:00:10 2", "3 10:00:00 1" },
+                scontrini.Select(s => s.Numero_Scontrino + " " + s.Data_Chiusura_Scontrino.ToString("HH:mm:ss") + " " + s.Transazioni.Count));
+        }
+
+        [Fact]
+        public void CloneKeepsItsOwnRows()
+        {
+            var scontrino = new cScontrino("OP1", "1", DateTime.MinValue);
+            scontrino.AddTransazione(Rows.Transazione("0", "1", "1", "0500", "08:30:00"));
+
+            scontrino.Clone().AddTransazione(Rows.Transazione("2", "1", "2", "0500", "08:30:10"));
+
+            Assert.Single(scontrino.Transazioni);
         }
 
         [Fact]
@@ -163,7 +189,11 @@ namespace FiscalCheck.Tests
 
             Assert.Equal("10.00%=4.50 4.00%=2.00 0.00%=0.00",
                 string.Join(" ", scontrino.Aliquote_IVA.Select(a => a.ToString() + "=" + a.Total.ToString("0.00"))));
-            Assert.Equal(0.41m, Math.Round(scontrino.Aliquote_IVA[0].Imponibile, 2));
+            Assert.Equal(4.09m, Math.Round(scontrino.Aliquote_IVA[0].Imponibile, 2));
+
+            var sconto = new cScontrino("OP1", "2", DateTime.MinValue);
+            sconto.AddTransazione(Rows.Transazione("6", "2", "1", "0050", "08:40:00"));
+            Assert.Equal("10.00%=-0.50", sconto.Aliquote_IVA[0].ToString() + "=" + sconto.Aliquote_IVA[0].Total.ToString("0.00"));
         }
     }
 
