@@ -10,9 +10,9 @@ namespace FiscalCore
 
             try
             {
-                string[] rr = contentRow.Split(';');
-                string rowFinal = contentRow.Substring(0, contentRow.Length - rr[rr.Length - 1].Length);
-                switch (rr[rr.Length - 1].Length)
+                string[] parts = contentRow.Split(';');
+                string rowFinal = contentRow.Substring(0, contentRow.Length - parts[parts.Length - 1].Length);
+                switch (parts[parts.Length - 1].Length)
                 {
                     case 64:
                         checksum = Krypton.SHA256(rowFinal + "CHECKSUM_SALT_PLACEHOLDER");

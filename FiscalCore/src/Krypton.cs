@@ -9,7 +9,7 @@ namespace FiscalCore
     {
         protected static readonly byte[] A_OLD = Encoding.ASCII.GetBytes("OLD_KEY_PLACEHOLDER_PADDED_TO_32");
         protected static readonly byte[] A_NEW = Encoding.ASCII.GetBytes("NEW_KEY_PLACEHOLDER_PADDED_TO_32");
-        protected static readonly byte[] B = new byte[] { (byte)38, (byte)220, (byte)255, (byte)0, (byte)173, (byte)237, (byte)122, (byte)238, (byte)197, (byte)254, (byte)7, (byte)175, (byte)77, (byte)8, (byte)34, (byte)60 };
+        protected static readonly byte[] B = new byte[] { 38, 220, 255, 0, 173, 237, 122, 238, 197, 254, 7, 175, 77, 8, 34, 60 };
         private const int BLOCK_SIZE = 5120;
         private static bool _CryptoOld = true;
 

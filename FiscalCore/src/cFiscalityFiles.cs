@@ -66,8 +66,7 @@ namespace FiscalCore
                 foreach (string file in Directory.GetFiles(directory, pattern))
                 {
                     string filename = Path.GetFileName(file);
-                    bool isValid = isValidFilename(filename);
-                    if (isValid)
+                    if (isValidFilename(filename))
                         items.Add(file);
                 }
             }

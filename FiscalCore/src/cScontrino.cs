@@ -57,7 +57,7 @@ namespace FiscalCore
                 if (this.Transazioni.Count > 0)
                     return this.Transazioni[this.Transazioni.Count - 1].Numero_Piattaforma;
                 else
-                    return (short)0;
+                    return 0;
             }
         }
 
@@ -138,7 +138,7 @@ namespace FiscalCore
                 if (this.Transazioni.Count > 0)
                     return this.Transazioni[0].Decimali_Peso;
                 else
-                    return (short)0;
+                    return 0;
             }
         }
 
@@ -275,8 +275,7 @@ namespace FiscalCore
 
             decimal sconto = this.getScontoTotale();
             decimal arrotondamento = this.getArrotondamento();
-            decimal tot = totale - sconto - arrotondamento;
-            return tot;
+            return totale - sconto - arrotondamento;
         }
 
         /// <summary>
@@ -303,18 +302,17 @@ namespace FiscalCore
                 }
             }
             
-            decimal totSc = Math.Abs(result);
-            return totSc;
+            return Math.Abs(result);
         }
 
         public decimal getArrotondamento()
         {
             decimal result = decimal.Zero;
-            IOrderedEnumerable<pTransazione> sconti = this.Transazioni.
+            IOrderedEnumerable<pTransazione> arrotondamenti = this.Transazioni.
                 Where(t => t.TipoTransazione == pTransazione.eTipoTransazione.arrotondamento || t.TipoTransazione == pTransazione.eTipoTransazione.riapertura).
                 OrderBy(t => t.Data_Export);
 
-            foreach (pTransazione t in sconti)
+            foreach (pTransazione t in arrotondamenti)
             {
                 switch(t.TipoTransazione)
                 {
@@ -327,8 +325,7 @@ namespace FiscalCore
                 }
             }
 
-            decimal totSc = Math.Abs(result);
-            return totSc;
+            return Math.Abs(result);
         }
 
         /// <summary>
@@ -452,7 +449,6 @@ namespace FiscalCore
 
                 if (index == -1)
                 {
-                    index = this.Aliquote_IVA.Length;
                     cAliquotaIVA[] newIva = this.Aliquote_IVA;
                     Array.Resize<cAliquotaIVA>(ref newIva, newIva.Length + 1);
                     index = newIva.Length - 1;
