@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using System.Data;
 
 using FiscalCore;
 using FiscalCore.Parsers;
@@ -109,14 +108,13 @@ namespace SelleVio.Portable
         /// </summary>
         public static void Check_NewFile_Pagamenti(List<pPagamentoExtended> MyList, ref List<string> errors)
         {
-            decimal tot;
-            tot = 0;
+            decimal tot = 0;
             for (int i = 0; i < MyList.Count; i++)
             {
                 Console.CursorLeft = 4;
                 Program.DrawProgressBar(i + 1, MyList.Count, Program.BACKGROUND_CONSOLE_COLOR, ConsoleColor.Yellow, true);
 
-                pPagamento p = (pPagamento)MyList[i];
+                pPagamento p = MyList[i];
 
                 //Verifico la checksum della riga
                 if (!p.CheckErrors()) //se e' corretta
@@ -150,8 +148,7 @@ namespace SelleVio.Portable
 
         public static void Check_File_Pagamenti(string file, ref string[] rows, ref List<string> errors)
         {
-            decimal tot;
-            tot = 0;
+            decimal tot = 0;
             List<pPagamento> list = new List<pPagamento>();
             for (int i = 0; i < rows.Length; i++) list.Add(new pPagamento(rows[i]));
 
@@ -165,7 +162,7 @@ namespace SelleVio.Portable
                 Console.CursorLeft = 4;
                 Program.DrawProgressBar(i + 1, MyList.Count, Program.BACKGROUND_CONSOLE_COLOR, ConsoleColor.Yellow, true);
 
-                pPagamento p = (pPagamento)MyList[i];
+                pPagamento p = MyList[i];
 
                 //Verifico la checksum della riga
                 if (!p.CheckErrors()) //se e' corretta

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using FiscalCore.Parsers;
 using FiscalCore;
 using System.IO;
-using SelleVio.Portable;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -148,17 +146,17 @@ namespace SelleVio.Portable
                     #region [.     TXT     .]
                     // Extensions are lowercased, so ".TXT" and ".txt" go the same way. Running
                     // totals come from ".tot" files.
-                    if (ext == ".txt")
+                    if (ext == cFiscalityFiles.FILE_EXTENSION_TRANSACTION)
                     {
                         CheckEngine.Check_File_Transazioni(file, ref rows, ref lstErrors);
                     }
                     #endregion
                     #region [.     PAY     .]
-                    else if (ext == ".pay")
+                    else if (ext == cFiscalityFiles.FILE_EXTENSION_PAYMENT)
                     {
                         CheckEngine.Check_File_Pagamenti(file, ref rows, ref lstErrors);
                     }
-                    else if(ext == ".tot")
+                    else if(ext == cFiscalityFiles.FILE_EXTENSION_TOTAL)
                     {
                         CheckEngine.Check_File_Totali(ref rows, ref lstErrors);
                     }
